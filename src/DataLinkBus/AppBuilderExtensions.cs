@@ -74,36 +74,36 @@ namespace Garretor.App.DataLinkBus
         {
             // GroupBy on the flag, keeping the true group: a null result means no node is current,
             // and more than one member means several claim to be current.
-            var temp1 = config.Nodes.GroupBy(x => x.IsCurrent).FirstOrDefault(x => x.Key);
-            if (temp1 == null)
+            var currentNodes = config.Nodes.GroupBy(x => x.IsCurrent).FirstOrDefault(x => x.Key);
+            if (currentNodes == null)
             {
                 throw new Exception("DataLinkBusConfig-Current Node Not Exist！");
             }
-            else if (temp1.Count() > 1)
+            else if (currentNodes.Count() > 1)
             {
                 throw new Exception("DataLinkBusConfig-Current Node Not Unique！");
             }
 
-            var temp2 = config.Nodes.GroupBy(x => x.IsMaster).FirstOrDefault(x => x.Key);
-            if (temp2 == null)
+            var masterNodes = config.Nodes.GroupBy(x => x.IsMaster).FirstOrDefault(x => x.Key);
+            if (masterNodes == null)
             {
                 throw new Exception("DataLinkBusConfig-Master Node Not Exist！");
             }
-            else if (temp2.Count() > 1)
+            else if (masterNodes.Count() > 1)
             {
                 throw new Exception("DataLinkBusConfig-Master Node Not Unique！");
             }
 
             // Each distinct NodeId forms one group, so fewer groups than nodes means at least one
             // id is shared.
-            var temp3 = config.Nodes.GroupBy(x => x.NodeId);
-            if (temp3.Count() != config.Nodes.Count())
+            var nodeIdGroups = config.Nodes.GroupBy(x => x.NodeId);
+            if (nodeIdGroups.Count() != config.Nodes.Count())
             {
                 throw new Exception("DataLinkBusConfig-NodeId Repeats！");
             }
 
-            var temp4 = config.Nodes.FindAll(x => x.IP == "127.0.0.1");
-            if (temp4.Count() > 0)
+            var loopbackNodes = config.Nodes.FindAll(x => x.IP == "127.0.0.1");
+            if (loopbackNodes.Count() > 0)
             {
                 throw new Exception("DataLinkBusConfig-IP Used 127.0.0.1 Which is Forbiden！");
             }
